@@ -515,7 +515,7 @@ namespace LethalMoose
             }
             else { m.SetTexture("_MaskMap", null); m.DisableKeyword("_MASKMAP"); m.SetFloat("_Smoothness", smooth); }
             // let HDRP re-derive everything from the properties we just set
-            try { HighDefinition.HDMaterial.ValidateMaterial(m); } catch (Exception e) { Plugin.Log.LogDebug("ValidateMaterial: " + e.Message); }
+            try { UnityEngine.Rendering.HighDefinition.HDMaterial.ValidateMaterial(m); } catch (Exception e) { Plugin.Log.LogDebug("ValidateMaterial: " + e.Message); }
             // If ValidateMaterial throws, the error is only logged and the material is returned as
             // configured.
             return m;
