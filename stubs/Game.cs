@@ -86,12 +86,10 @@ public class EnemyAI : NetworkBehaviour
 
     public virtual void Start()
     {
-        if (agent == null) agent = GetComponentInChildren<NavMeshAgent>();
+        if (agent == null) agent = GetComponentsInChildren<NavMeshAgent>(true).FirstOrDefault();
         thisNetworkObject = GetComponent<NetworkObject>();
         if (RoundManager.Instance != null) allAINodes = RoundManager.Instance.outsideAINodes;
     }
-
-    NavMeshAgent GetComponentInChildren<T>() { var a = GetComponentsInChildren<NavMeshAgent>(true); return a.Length > 0 ? a[0] : null; }
 
     public virtual void Update()
     {

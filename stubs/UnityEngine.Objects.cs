@@ -268,9 +268,10 @@ namespace UnityEngine
                 if (Time.time >= co.resumeAt && !Step(co)) coroutines.Remove(co);
             }
             foreach (var s in scripts) if (Live(s)) Call(s, "LateUpdate");
+            if (toDestroy.Count == 0) return;
             foreach (var o in toDestroy.ToList()) Kill(o);
             toDestroy.Clear();
-            if (all.Count(o => o.destroyed) > 1000) all = all.Where(o => !o.destroyed).ToList();
+            all.RemoveAll(o => o.destroyed);
         }
 
         internal static bool Step(Coroutine co)

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using UnityEngine;
 using LethalMoose.Example;
 using Xunit;
 
@@ -28,6 +29,21 @@ namespace LethalMoose.Tests
         public string Out { get { return log.ToString(); } }
         public void Run(params string[] lines) { foreach (var l in lines) Round.Run(l); }
         public MooseAI Moose { get { return Round.Moose.Single(); } }
+        /// <summary>Spawns a moose and stands the host at its left side, facing it.</summary>
+        public static Host Beside(string cfg = null, bool still = true)
+        {
+            var h = new Host(cfg);
+            h.Run("press f8", "wait 0.1");
+            var m = h.Moose;
+            m.agent.ResetPath();
+            m.moveTowardsDestination = false;
+            if (still) m.AIIntervalTime = 1000f;
+            var p = h.Round.players[0].transform;
+            p.position = m.transform.position - m.transform.right * 1.6f;
+            p.rotation = Quaternion.LookRotation(m.transform.right);
+            return h;
+        }
+
         public int Count(string text) { return Out.Split('\n').Count(l => l.Contains(text)); }
         public void Dispose() { Console.SetOut(stdout); }
     }

@@ -77,25 +77,10 @@ namespace LethalMoose.Tests
             }
         }
 
-        // Spawns a moose and stands the host at its left side, facing it.
-        static Host Beside(string cfg = null)
-        {
-            var h = new Host(cfg);
-            h.Run("press f8", "wait 0.1");
-            var m = h.Moose;
-            m.agent.ResetPath();
-            m.moveTowardsDestination = false;
-            m.AIIntervalTime = 1000f;
-            var p = h.Round.players[0].transform;
-            p.position = m.transform.position - m.transform.right * 1.6f;
-            p.rotation = Quaternion.LookRotation(m.transform.right);
-            return h;
-        }
-
         [Fact]
         public void Mount_Ride_Dismount()
         {
-            using (var h = Beside())
+            using (var h = Host.Beside())
             {
                 h.Run("press e", "wait 0.5");
                 var m = h.Moose;
@@ -123,13 +108,13 @@ namespace LethalMoose.Tests
         [Fact]
         public void Mount_RefusedWhenFurious_AndFreedWhenRiderDies()
         {
-            using (var h = Beside())
+            using (var h = Host.Beside())
             {
                 h.Run("hit 1 1", "wait 0.1", "press e", "wait 0.3");
                 Assert.NotEqual(MooseAI.Mounted, h.Moose.currentBehaviourStateIndex);
                 Assert.Equal("It's furious!", h.Moose.mountTrigger.disabledHoverTip);
             }
-            using (var h = Beside())
+            using (var h = Host.Beside())
             {
                 h.Run("press e", "wait 2", "kill 0", "wait 2");
                 Assert.Contains("Rider is gone, the moose is free (tamed)", h.Out);

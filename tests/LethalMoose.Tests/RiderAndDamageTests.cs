@@ -9,15 +9,8 @@ namespace LethalMoose.Tests
         // A moose ridden by the host, standing still.
         static Host Ridden(string cfg = null, bool still = true)
         {
-            var h = new Host(cfg);
-            h.Run("press f8", "wait 0.1");
+            var h = Host.Beside(cfg, still);
             var m = h.Moose;
-            m.agent.ResetPath();
-            m.moveTowardsDestination = false;
-            if (still) m.AIIntervalTime = 1000f;
-            var p = h.Round.players[0].transform;
-            p.position = m.transform.position - m.transform.right * 1.6f;
-            p.rotation = Quaternion.LookRotation(m.transform.right);
             h.Run("press e", "wait 1");
             Assert.Equal(MooseAI.Mounted, m.currentBehaviourStateIndex);
             return h;
