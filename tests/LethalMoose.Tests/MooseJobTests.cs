@@ -20,6 +20,26 @@ namespace LethalMoose.Tests
         }
 
         [Fact]
+        public void Wander_WalksToAnOutsideNode_IdlesThere_ThenPicksAnother()
+        {
+            using (var h = new Host())
+            {
+                h.Run("press f8", "wait 0.5");
+                var m = h.Moose;
+                var node = m.destination;
+                Assert.Contains(m.allAINodes, n => n.transform.position == node);
+                Assert.InRange(Vector3.Distance(m.transform.position, node), 8f, 45f);
+                for (int i = 0; i < 40 && m.moveTowardsDestination; i++) h.Run("wait 1");
+                h.Run("wait 2");
+                Assert.InRange(Vector3.Distance(m.transform.position, node), 0f, 2.5f);
+                Assert.True(m.anim.IsPlaying("Idle"));
+                h.Run("wait 20");
+                Assert.NotEqual(node, m.destination);
+                Assert.Contains(m.allAINodes, n => n.transform.position == m.destination);
+            }
+        }
+
+        [Fact]
         public void Charge_PlayerWalkingAtTheMoose_IsCharged()
         {
             using (var h = Approach(1, 10f, 6f))
