@@ -729,9 +729,17 @@ namespace LethalMoose
             Plugin.Log.LogInfo("Got off the moose");
             int back = enraged ? Wander : Tamed;
             // Only the owner switches state, and only out of a ridden state, so a moose that was
-            // already charging or enraged keeps its state.
+            // already charging or enraged keeps its state. Leaving a jump this way skips its
+            // landing, so the agent is restored and snapped to the navmesh here, as in Enrage.
             if (IsOwner && !isEnemyDead && currentBehaviourStateIndex != back && Ridden(currentBehaviourStateIndex))
+            {
+                if (!agent.enabled)
+                {
+                    agent.enabled = true;
+                    if (NavMesh.SamplePosition(transform.position, out var lh, 4f * Plugin.Scale, -1)) agent.Warp(lh.position);
+                }
                 SwitchToBehaviourState(back);
+            }
             // Put the player down beside the moose.
             if (player.isPlayerDead) return;
             // Places the player 1.8 scaled units to the moose's left and slightly up, then snaps

@@ -77,8 +77,8 @@ namespace LethalMoose
         /// </summary>
         public static Dictionary<string, AnimationClip> clips = new Dictionary<string, AnimationClip>();
         /// <summary>
-        /// Parse overwrites this with each clip's fps in turn, so it ends up holding the last
-        /// clip's rate; JumpTravelAt uses it to turn seconds into frames.
+        /// Parse overwrites this with each clip's fps in turn and last with the Jump clip's rate,
+        /// which JumpTravelAt uses to turn seconds into frames.
         /// </summary>
         public static float clipFps = 30f;
 
@@ -306,6 +306,7 @@ namespace LethalMoose
                         jumpTravel = new float[jd.frames];
                         for (int f = 0; f < jd.frames; f++)
                             jumpTravel[f] = t.pos[f].z - t.pos[0].z;
+                        clipFps = jd.fps;
                     }
             }
         }

@@ -70,6 +70,11 @@ namespace LethalMoose.Tests
                 Assert.Equal(MooseAI.MountedLeap, h.Moose.currentBehaviourStateIndex);
                 h.Run("wait 1.5");
                 Assert.Contains("Leap covered", h.Out);
+                // getting off mid-jump puts the moose back on its agent, on the ground
+                h.Run("release w", "release leftshift", "wait 1", "press space", "wait 0.7", "press e", "wait 1");
+                Assert.Equal(MooseAI.Tamed, h.Moose.currentBehaviourStateIndex);
+                Assert.True(h.Moose.agent.enabled);
+                Assert.Equal(0f, h.Moose.transform.position.y);
             }
         }
 
