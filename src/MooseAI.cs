@@ -435,14 +435,14 @@ namespace LethalMoose
         /// </summary>
         void MooseUpdate()
         {
-            float dt0 = Time.deltaTime;
-            sinceSpawn += dt0;
-            int st0 = currentBehaviourStateIndex;
+            float dt = Time.deltaTime;
+            sinceSpawn += dt;
+            int st = currentBehaviourStateIndex;
             // Polling the index means OnStateChanged runs on whichever client sees the new value,
             // whether or not it made the switch.
-            if (st0 != lastStateSeen) { OnStateChanged(lastStateSeen, st0); lastStateSeen = st0; }
+            if (st != lastStateSeen) { OnStateChanged(lastStateSeen, st); lastStateSeen = st; }
             prevStateTimer = stateTimer;
-            stateTimer += dt0;
+            stateTimer += dt;
             // Only horizontal displacement counts, so the vertical motion of jumps does not push
             // the walk animation into a trot.
             Vector3 d = transform.position - lastPos; d.y = 0;
@@ -450,7 +450,7 @@ namespace LethalMoose
             // The blend factor is dt × 6, so at 60 fps each frame moves 10% toward the new sample.
             // For example, steady movement of 0.05 per frame reads 3 units/s, and the first frame
             // up from zero gives 0.3.
-            if (dt0 > 0) measuredSpeed = Mathf.Lerp(measuredSpeed, d.magnitude / dt0, Mathf.Clamp01(dt0 * 6f));
+            if (dt > 0) measuredSpeed = Mathf.Lerp(measuredSpeed, d.magnitude / dt, Mathf.Clamp01(dt * 6f));
 
             // A dead moose keeps the speed measurement but skips everything else after stopping
             // the run loop and ejecting the local rider.
@@ -478,23 +478,23 @@ namespace LethalMoose
             {
                 try
                 {
-                    switch (st0)
+                    switch (st)
                     {
                         case Ram: case MountedRam:
-                            OwnerAttackUpdate(st0); break;
+                            OwnerAttackUpdate(st); break;
                         case MountedJump: case MountedLeap:
-                            OwnerJumpUpdate(st0 == MountedLeap); break;
+                            OwnerJumpUpdate(st == MountedLeap); break;
                         case Mounted:
                             OwnerRideUpdate(); break;
                     }
                 }
-                catch (System.Exception e) { Trap("Owner." + StateNames[st0], e); }
+                catch (System.Exception e) { Trap("Owner." + StateNames[st], e); }
 
                 // Ownership requested in OnMountedLocal may take time to arrive; once it has, and
                 // the moose is still free, the owner starts riding.
                 if (pendingMount && Time.time - pendingMountTime < 3f)
                 {
-                    if ((st0 == Wander || st0 == Tamed))
+                    if (st == Wander || st == Tamed)
                     {
                         pendingMount = false;
                         Plugin.Log.LogInfo("Riding started (I own the moose)");
@@ -514,7 +514,7 @@ namespace LethalMoose
             }
 
             // Dead-man guard: rider gone (disconnect) -> moose becomes free again.
-            if (IsOwner && Ridden(st0) && sinceStateChange > 1.0f)
+            if (IsOwner && Ridden(st) && sinceStateChange > 1.0f)
             {
                 // After one second in a ridden state, a missing, dead or unseated rider frees the
                 // moose. It becomes Tamed, or Wander if enraged; the delay gives the seat
@@ -1145,8 +1145,8 @@ namespace LethalMoose
             bool grounded = st == Ram;
             // Mounted rams hurt other players only when the config allows it, and the rider is
             // always skipped.
-            bool airborne = st == MountedRam && Plugin.Cfg.MountedRamHitsPlayers.Value;
-            if (!grounded && !airborne) return;
+            bool mounted = st == MountedRam && Plugin.Cfg.MountedRamHitsPlayers.Value;
+            if (!grounded && !mounted) return;
             if (stateTimer < 0.48f || stateTimer > 0.80f) return;
 
             var p = GameNetworkManager.Instance.localPlayerController;

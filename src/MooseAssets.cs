@@ -180,10 +180,10 @@ namespace LethalMoose
             BuildClips();
         }
 
-        public static void Parse(byte[] gz_)
+        public static void Parse(byte[] compressed)
         {
             byte[] raw;
-            using (var gz = new GZipStream(new MemoryStream(gz_), CompressionMode.Decompress))
+            using (var gz = new GZipStream(new MemoryStream(compressed), CompressionMode.Decompress))
             {
                 var ms = new MemoryStream();
                 gz.CopyTo(ms);

@@ -44,14 +44,14 @@ namespace LethalMoose
                 { Plugin.Log.LogInfo("Spawn key: only the host can spawn a moose."); return; }
                 if (sor.inShipPhase || pl.isInsideFactory)
                 { HUDManager.Instance.DisplayTip("LethalMoose", "Land on a moon and go outside to spawn a moose.", false, false, string.Empty); return; }
-                Vector3 want2 = pl.transform.position + pl.transform.forward * (8f * Plugin.Scale);
+                Vector3 spawnPos = pl.transform.position + pl.transform.forward * (8f * Plugin.Scale);
                 NavMeshHit hit;
                 // Searches up to 10 units across all navmesh areas; with no hit, the unsnapped
                 // point is used.
-                if (NavMesh.SamplePosition(want2, out hit, 10f, -1)) want2 = hit.position;
-                var lookRot = Quaternion.LookRotation(pl.transform.position - want2);
-                rm.SpawnEnemyGameObject(want2, lookRot.eulerAngles.y, -1, Plugin.enemyType);
-                Plugin.Log.LogInfo("Spawned a moose at " + want2);
+                if (NavMesh.SamplePosition(spawnPos, out hit, 10f, -1)) spawnPos = hit.position;
+                var lookRot = Quaternion.LookRotation(pl.transform.position - spawnPos);
+                rm.SpawnEnemyGameObject(spawnPos, lookRot.eulerAngles.y, -1, Plugin.enemyType);
+                Plugin.Log.LogInfo("Spawned a moose at " + spawnPos);
             }
             catch (Exception e) { Plugin.Log.LogError("Spawn key: " + e); }
         }
