@@ -267,7 +267,7 @@ public class HUDManager : MonoBehaviour
 {
     public static HUDManager Instance { get; private set; }
     void Awake() { Instance = this; }
-    public void DisplayTip(string headerText, string bodyText, bool isWarning = false, bool useSave = false, string prefsKey = "LC_Tip1")
+    public void DisplayTip(string headerText, string bodyText, bool isWarning, bool useSave, string prefsKey)
     {
         Console.WriteLine("TIP: " + headerText + " / " + bodyText);
     }
