@@ -558,6 +558,13 @@ namespace LethalMoose
             if (to == Mounted) lastStateBeforeMount = from;
             hitLocalPlayerThisAttack = false;
             hitEnemies.Clear();
+            // A jump left any way but its landing (getting off, the rider gone) leaves the agent
+            // off, so the owner restores it and snaps it to the navmesh, as Enrage does.
+            if (IsOwner && Airborne(from) && !agent.enabled)
+            {
+                agent.enabled = true;
+                if (NavMesh.SamplePosition(transform.position, out var nh, 4f * Plugin.Scale, -1)) agent.Warp(nh.position);
+            }
 
             // Taming happens only on a fresh mount. Returning to Mounted after a ram or a jump, or
             // while enraged, leaves tamed as it was.
@@ -729,17 +736,9 @@ namespace LethalMoose
             Plugin.Log.LogInfo("Got off the moose");
             int back = enraged ? Wander : Tamed;
             // Only the owner switches state, and only out of a ridden state, so a moose that was
-            // already charging or enraged keeps its state. Leaving a jump this way skips its
-            // landing, so the agent is restored and snapped to the navmesh here, as in Enrage.
+            // already charging or enraged keeps its state.
             if (IsOwner && !isEnemyDead && currentBehaviourStateIndex != back && Ridden(currentBehaviourStateIndex))
-            {
-                if (!agent.enabled)
-                {
-                    agent.enabled = true;
-                    if (NavMesh.SamplePosition(transform.position, out var lh, 4f * Plugin.Scale, -1)) agent.Warp(lh.position);
-                }
                 SwitchToBehaviourState(back);
-            }
             // Put the player down beside the moose.
             if (player.isPlayerDead) return;
             // Places the player 1.8 scaled units to the moose's left and slightly up, then snaps
